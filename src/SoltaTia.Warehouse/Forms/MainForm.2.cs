@@ -26,11 +26,11 @@ public sealed partial class MainForm : Form
         buttons.Controls.Add(ActionButton("Изтегли продукти", async (_, _) => await PullProductsAsync()));
         buttons.Controls.Add(ActionButton("Качи продукти", async (_, _) => await PushProductsAsync()));
         buttons.Controls.Add(ActionButton("Изтегли поръчки", async (_, _) => await PullOrdersAsync()));
-        buttons.Controls.Add(ActionButton("Качи заявки доставка", async (_, _) => await PushReplenishmentRequestsAsync(showDialogs: true)));
-        buttons.Controls.Add(ActionButton("Качи фактури", async (_, _) => await PushBillingDocumentsAsync(showDialogs: true)));
-        buttons.Controls.Add(ActionButton("Качи складови документи", async (_, _) => await PushWarehouseDocumentsAsync(showDialogs: true)));
-        buttons.Controls.Add(ActionButton("Изтегли плащания", async (_, _) => await PullPaymentRecordsAsync(showDialogs: true)));
-        buttons.Controls.Add(ActionButton("Качи плащания", async (_, _) => await PushPaymentRecordsAsync(showDialogs: true)));
+        buttons.Controls.Add(ActionButton("Качи заявки доставка", async (_, _) => await PushReplenishmentRequestsAsync(confirm: true)));
+        buttons.Controls.Add(ActionButton("Качи фактури", async (_, _) => await PushBillingDocumentsAsync(confirm: true)));
+        buttons.Controls.Add(ActionButton("Качи складови документи", async (_, _) => await PushWarehouseDocumentsAsync(confirm: true)));
+        buttons.Controls.Add(ActionButton("Изтегли плащания", async (_, _) => await PullPaymentRecordsAsync(confirm: true)));
+        buttons.Controls.Add(ActionButton("Качи плащания", async (_, _) => await PushPaymentRecordsAsync(confirm: true)));
 
         var lastSync = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 6 };
         lastSync.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 190));
@@ -135,7 +135,7 @@ public sealed partial class MainForm : Form
         toolbar.Controls.Add(ActionButton("Импорт цени CSV", (_, _) => ImportProductPricesCsv()));
         toolbar.Controls.Add(ActionButton("Изтегли от soltaTia", async (_, _) => await PullProductsAsync()));
         toolbar.Controls.Add(ActionButton("Качи към soltaTia", async (_, _) => await PushProductsAsync()));
-        toolbar.Controls.Add(ActionButton("Обнови складови артикули", (_, _) => SyncStockFromProducts(showDialogs: true)));
+        toolbar.Controls.Add(ActionButton("Обнови складови артикули", (_, _) => SyncStockFromProducts(showMessage: true)));
         toolbar.Controls.Add(ActionButton("Запази локално", (_, _) => SaveProducts()));
         _productsGrid = Grid(readOnly: false);
         _productsGrid.DataSource = _products;
@@ -167,7 +167,7 @@ public sealed partial class MainForm : Form
         var page = new TabPage("Склад");
         var layout = VerticalLayout();
         var toolbar = Toolbar();
-        toolbar.Controls.Add(ActionButton("Обнови от продукти", (_, _) => SyncStockFromProducts(showDialogs: true)));
+        toolbar.Controls.Add(ActionButton("Обнови от продукти", (_, _) => SyncStockFromProducts(showMessage: true)));
         toolbar.Controls.Add(ActionButton("Вход стока", (_, _) => CreateStockReceiptForSelectedItem()));
         toolbar.Controls.Add(ActionButton("Корекция", (_, _) => CreateStockCorrectionForSelectedItem()));
         toolbar.Controls.Add(ActionButton("Под минимум", (_, _) => ShowLowStockItems()));
@@ -194,7 +194,7 @@ public sealed partial class MainForm : Form
         toolbar.Controls.Add(ActionButton("Преглед", (_, _) => PreviewSelectedReplenishment()));
         toolbar.Controls.Add(ActionButton("Печат", (_, _) => PrintSelectedReplenishment()));
         toolbar.Controls.Add(ActionButton("CSV", (_, _) => ExportSelectedReplenishmentCsv()));
-        toolbar.Controls.Add(ActionButton("Качи към soltaTia", async (_, _) => await PushReplenishmentRequestsAsync(showDialogs: true)));
+        toolbar.Controls.Add(ActionButton("Качи към soltaTia", async (_, _) => await PushReplenishmentRequestsAsync(confirm: true)));
         toolbar.Controls.Add(ActionButton("Запази", (_, _) => SaveReplenishmentRequests()));
         _replenishmentGrid = Grid(readOnly: false);
         _replenishmentGrid.DataSource = _replenishmentRequests;

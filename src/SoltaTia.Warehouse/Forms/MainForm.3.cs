@@ -54,8 +54,8 @@ public sealed partial class MainForm : Form
     {
         var allowedTypes = new[]
         {
-            WarehouseDocumentType.ManualReceipt,
-            WarehouseDocumentType.Inventory
+            WarehouseDocumentType.InventoryCount,
+            WarehouseDocumentType.Scrap
         };
         var visibleDocuments = _documents
             .Where(document => allowedTypes.Contains(document.Type))
@@ -368,7 +368,7 @@ public sealed partial class MainForm : Form
         return frame;
     }
 
-    private static DataGridView Grid(bool readOnly = true)
+    internal static DataGridView Grid(bool readOnly = true)
     {
         return new DataGridView
         {

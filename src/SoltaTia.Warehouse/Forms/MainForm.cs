@@ -1,13 +1,6 @@
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Net.Http.Headers;
-using SoltaTia.Warehouse.Features;
-using SoltaTia.Warehouse.Features.Inventory;
-using SoltaTia.Warehouse.Features.Stock;
-using SoltaTia.Warehouse.Features.Counterparties;
-using SoltaTia.Warehouse.Features.Billing;
-using SoltaTia.Warehouse.Features.Payments;
-using SoltaTia.Warehouse.Forms.Flows;
 using SoltaTia.Warehouse.Models;
 using SoltaTia.Warehouse.Services;
 

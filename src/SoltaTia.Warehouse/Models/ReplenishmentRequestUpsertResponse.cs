@@ -7,3 +7,12 @@ public sealed class ReplenishmentRequestUpsertResponse
     [JsonPropertyName("meta")]
     public ReplenishmentRequestUpsertMeta Meta { get; set; } = new();
 }
+
+public sealed class ReplenishmentRequestUpsertMeta
+{
+    [JsonPropertyName("created")]
+    public int Created { get; set; }
+
+    [JsonPropertyName("updated")]
+    public int Updated { get; set; }
+}

@@ -12,7 +12,7 @@ public sealed class PaymentService
         string operatorName,
         IEnumerable<PaymentRecord> existingPayments)
     {
-        var type = billingDocument.Type == BillingDocumentType.CreditNote ? PaymentRecordType.Expense : PaymentRecordType.Income;
+        var type = billingDocument.Type == BillingDocumentType.CreditNote ? PaymentRecordType.Outgoing : PaymentRecordType.Incoming;
         return new PaymentRecord
         {
             Number = NextPaymentNumber(existingPayments),

@@ -162,7 +162,7 @@ public sealed class StockMovementService
         return movements;
     }
 
-    private static IEnumerable<StockBatch> MatchingBatches(
+    public static IEnumerable<StockBatch> MatchingBatches(
         IEnumerable<StockBatch> batches,
         WarehouseDocumentLine line)
     {

@@ -1,6 +1,5 @@
 using System.Data;
 using System.Text.Json;
-using SoltaTia.Warehouse.Infrastructure;
 using SoltaTia.Warehouse.Models;
 using SoltaTia.Warehouse.Services;
 
@@ -294,7 +293,7 @@ public sealed partial class MainForm
         var cashTotal = _payments.Sum(payment => payment.Amount);
         var syncReady = _documents.Count(document => document.Status == WarehouseDocumentStatus.Finalized)
                         + _billingDocuments.Count(document => document.Status == BillingDocumentStatus.Issued)
-                        + _replenishmentRequests.Count(request => request.Status == ReplenishmentRequestStatus.Draft || request.Status == ReplenishmentRequestStatus.SentToSupplier);
+                        + _replenishmentRequests.Count(request => request.Status == ReplenishmentRequestStatus.Draft || request.Status == ReplenishmentRequestStatus.Sent);
 
         SetLabelText(_dashboardProductsValue, _products.Count.ToString());
         SetLabelText(_dashboardOrdersValue, _orders.Count.ToString());

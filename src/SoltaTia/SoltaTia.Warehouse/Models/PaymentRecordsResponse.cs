@@ -13,3 +13,12 @@ public sealed class PaymentRecordUpsertResponse
     [JsonPropertyName("meta")]
     public PaymentRecordUpsertMeta Meta { get; set; } = new();
 }
+
+public sealed class PaymentRecordUpsertMeta
+{
+    [JsonPropertyName("created")]
+    public int Created { get; set; }
+
+    [JsonPropertyName("updated")]
+    public int Updated { get; set; }
+}

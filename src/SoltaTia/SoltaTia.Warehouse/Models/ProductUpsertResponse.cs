@@ -10,3 +10,12 @@ public sealed class ProductUpsertResponse
     [JsonPropertyName("meta")]
     public ProductUpsertMeta Meta { get; set; } = new();
 }
+
+public sealed class ProductUpsertMeta
+{
+    [JsonPropertyName("created")]
+    public int Created { get; set; }
+
+    [JsonPropertyName("updated")]
+    public int Updated { get; set; }
+}

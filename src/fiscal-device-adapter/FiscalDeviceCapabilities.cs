@@ -1,0 +1,7 @@
+namespace SoltaTia.Warehouse.Fiscal;
+
+[Flags]
+public enum FiscalDeviceCapabilities
+{
+    None = 0
+}

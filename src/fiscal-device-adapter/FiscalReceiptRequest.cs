@@ -1,0 +1,5 @@
+namespace SoltaTia.Warehouse.Fiscal;
+
+public sealed class FiscalReceiptRequest
+{
+}
