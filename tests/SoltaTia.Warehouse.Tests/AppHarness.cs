@@ -12,9 +12,9 @@ namespace SoltaTia.Warehouse.Tests;
 /// </summary>
 internal sealed class AppHarness : IDisposable
 {
-    public AppHarness(Action<LocalStore>? seed = null)
+    public AppHarness(Action<LocalStore>? seed = null, string? dataDirectory = null)
     {
-        DataDirectory = Path.Combine(Path.GetTempPath(), "soltatia-tests-" + Guid.NewGuid().ToString("N"));
+        DataDirectory = dataDirectory ?? Path.Combine(Path.GetTempPath(), "soltatia-tests-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("SOLTATIA_WAREHOUSE_DATA_DIR", DataDirectory);
         Store = new LocalStore();
         seed?.Invoke(Store);
@@ -52,9 +52,49 @@ internal sealed class AppHarness : IDisposable
         return result;
     }
 
+    public void Press(Keys key)
+    {
+        typeof(MainForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(Form, [new Message(), key]);
+        Application.DoEvents();
+    }
+
+    public void WaitFor(Func<bool> condition)
+    {
+        var until = DateTime.Now.AddSeconds(15);
+        while (!condition() && DateTime.Now < until)
+        {
+            Application.DoEvents();
+            Thread.Sleep(5);
+        }
+
+        Assert.True(condition(), "Timed out.");
+    }
+
     public T Get<T>(string field)
     {
         return (T)typeof(MainForm).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(Form)!;
+    }
+
+    public System.ComponentModel.BindingList<T> List<T>(string field)
+    {
+        return Get<System.ComponentModel.BindingList<T>>(field);
+    }
+
+    public void PointAt(FakeApi api, string token = "secret")
+    {
+        Get<TextBox>("_apiUrlTextBox").Text = api.Url;
+        Get<TextBox>("_tokenTextBox").Text = token;
+    }
+
+    public string TempFile(string name, string? content = null)
+    {
+        var path = Path.Combine(DataDirectory, name);
+        if (content is not null)
+        {
+            File.WriteAllText(path, content);
+        }
+
+        return path;
     }
 
     public void Select(string grid, int row)
@@ -66,9 +106,16 @@ internal sealed class AppHarness : IDisposable
 
     public string Status => Get<Label>("_statusLabel").Text;
 
+    public bool KeepData { get; set; }
+
     public void Dispose()
     {
         Form.Dispose();
+        if (KeepData)
+        {
+            return;
+        }
+
         Environment.SetEnvironmentVariable("SOLTATIA_WAREHOUSE_DATA_DIR", null);
         Directory.Delete(DataDirectory, true);
     }

@@ -55,6 +55,18 @@ internal static class Dialogs
         PressOk(form);
     };
 
+    public static Action<Form> Type(string text) => form =>
+    {
+        Find<TextBox>(form).Text = text;
+        PressOk(form);
+    };
+
+    public static Action<Form> ChooseFile(string path) => form =>
+    {
+        All(form).OfType<ComboBox>().First(combo => combo.GetType() == typeof(ComboBox) && combo.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+        All(form).OfType<Button>().First(button => button.Text is "Save" or "Open").PerformClick();
+    };
+
     public static Action<Form> Do(Action<Form> steps) => steps;
 
     public static Control Field(Form form, string name)

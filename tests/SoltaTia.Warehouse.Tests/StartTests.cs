@@ -1,27 +1,52 @@
+using SoltaTia.Warehouse.Models;
+
 namespace SoltaTia.Warehouse.Tests;
 
 public sealed class StartTests
 {
-    [Fact]
-    public void Start_shows_sixteen_named_pages_and_opens_each_from_the_sidebar()
-    {
-        using var app = new AppHarness();
-        var tabs = app.Get<TabControl>("_workspaceTabs");
-        var keys = new[] { "dashboard", "orders", "stock", "documents", "replenishment", "inventory", "products", "counterparties", "batches", "incoming-controls", "movements", "billing", "payments", "sync", "settings", "devices" };
+    private static readonly string[] Keys16 = ["dashboard", "orders", "stock", "documents", "replenishment", "inventory", "products", "counterparties", "batches", "incoming-controls", "movements", "billing", "payments", "sync", "settings", "devices"];
 
-        Assert.Equal(keys, tabs.TabPages.Cast<TabPage>().Select(page => page.Name));
-        Assert.Equal("dashboard", tabs.SelectedTab!.Name);
-        foreach (var key in Enumerable.Reverse(keys))
+    [Fact]
+    public void Start_shows_sixteen_pages_loads_the_data_and_keeps_it_after_a_restart()
+    {
+        string folder;
+        using (var app = new AppHarness(store => store.SaveProducts([new ProductDto { Id = 7, Sku = "A-1", Name = "Брашно", Unit = "кг", IsActive = true }])))
         {
-            app.Get<Dictionary<string, Button>>("_navigationButtons")[key].PerformClick();
-            Assert.Equal(key, tabs.SelectedTab!.Name);
+            folder = app.DataDirectory;
+            app.KeepData = true;
+            var tabs = app.Get<TabControl>("_workspaceTabs");
+            Assert.Equal(Keys16, tabs.TabPages.Cast<TabPage>().Select(page => page.Name));
+            Assert.Equal("dashboard", tabs.SelectedTab!.Name);
+            foreach (var key in Enumerable.Reverse(Keys16))
+            {
+                app.Get<Dictionary<string, Button>>("_navigationButtons")[key].PerformClick();
+                Assert.Equal(key, tabs.SelectedTab!.Name);
+            }
+
+            Assert.Contains(AllTexts(app.Form), text => text == $"База: {app.Store.DatabasePath}");
+            Assert.Equal("1", app.Get<Label>("_dashboardProductsValue").Text);
+            Assert.Contains("Няма критични", app.Get<Label>("_dashboardFocusLabel").Text);
+            app.Call("AddLocalProduct");
         }
 
-        Assert.Contains(AllLabels(app.Form), text => text == $"База: {app.Store.DatabasePath}");
+        using var restarted = new AppHarness(dataDirectory: folder);
+        Assert.Equal(["Брашно", "Нов продукт"], restarted.List<ProductDto>("_products").Select(product => product.Name).OrderBy(name => name));
     }
 
-    private static IEnumerable<string> AllLabels(Control control)
+    [Theory]
+    [InlineData(Keys.F6, "replenishment")]
+    [InlineData(Keys.F7, "inventory")]
+    [InlineData(Keys.F8, "billing")]
+    [InlineData(Keys.F9, "sync")]
+    public void Function_keys_open_the_page_of_their_dashboard_card(Keys key, string page)
     {
-        return control.Controls.Cast<Control>().SelectMany(child => new[] { child.Text }.Concat(AllLabels(child)));
+        using var app = new AppHarness();
+        app.Press(key);
+        Assert.Equal(page, app.Get<TabControl>("_workspaceTabs").SelectedTab!.Name);
+    }
+
+    private static IEnumerable<string> AllTexts(Control control)
+    {
+        return control.Controls.Cast<Control>().SelectMany(child => new[] { child.Text }.Concat(AllTexts(child)));
     }
 }
