@@ -276,7 +276,7 @@ public sealed class ProductPriceImportService
         var normalized = value.Trim().Replace("лв.", "", StringComparison.OrdinalIgnoreCase)
             .Replace("лв", "", StringComparison.OrdinalIgnoreCase);
 
-        return decimal.TryParse(normalized, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out result)
+        return decimal.TryParse(normalized, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result)
             || decimal.TryParse(normalized, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.GetCultureInfo("bg-BG"), out result)
             || decimal.TryParse(normalized.Replace(',', '.'), System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out result);
     }
