@@ -9,6 +9,7 @@ internal static class Dialogs
     {
         var pending = new Queue<Action<Form>>(answers);
         var captions = new List<string>();
+        Exception? failure = null;
         Form? lastTop = null;
         var lastCount = 0;
         using var timer = new System.Windows.Forms.Timer { Interval = 20 };
@@ -31,10 +32,26 @@ internal static class Dialogs
             }
 
             var answer = pending.Dequeue();
-            form.BeginInvoke(new Action(() => answer(form)));
+            form.BeginInvoke(new Action(() =>
+            {
+                try
+                {
+                    answer(form);
+                }
+                catch (Exception ex)
+                {
+                    failure ??= ex;
+                    form.DialogResult = DialogResult.Cancel;
+                }
+            }));
         };
         timer.Start();
         action();
+        if (failure is not null)
+        {
+            throw new InvalidOperationException("Answering a window failed.", failure);
+        }
+
         Assert.True(pending.Count == 0, $"Not every expected window opened. Seen: {string.Join(" | ", captions)}");
         return captions;
     }
@@ -77,6 +94,16 @@ internal static class Dialogs
     public static T Find<T>(Form form) where T : Control
     {
         return All(form).OfType<T>().First();
+    }
+
+    public static DataGridViewCell Cell(DataGridViewRow row, string property)
+    {
+        return row.Cells.Cast<DataGridViewCell>().First(cell => cell.OwningColumn.DataPropertyName == property);
+    }
+
+    public static Button All(Form form, string buttonText)
+    {
+        return All(form).OfType<Button>().First(button => button.Text == buttonText);
     }
 
     public static void PressOk(Form form)
