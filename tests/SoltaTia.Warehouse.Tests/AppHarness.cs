@@ -22,7 +22,14 @@ internal sealed class AppHarness : IDisposable
         Form = new MainForm(Store, new WarehouseApiClient(Settings), Settings);
         Form.Show();
         Application.DoEvents();
+        _guard.Tick += (_, _) => CloseForgottenWindow();
+        _guard.Start();
     }
+
+    private readonly System.Windows.Forms.Timer _guard = new() { Interval = 500 };
+    private readonly List<string> _forgottenWindows = [];
+    private Form? _openWindow;
+    private DateTime _openSince;
 
     public string DataDirectory { get; }
 
@@ -110,6 +117,7 @@ internal sealed class AppHarness : IDisposable
 
     public void Dispose()
     {
+        _guard.Dispose();
         Form.Dispose();
         if (KeepData)
         {
@@ -118,5 +126,21 @@ internal sealed class AppHarness : IDisposable
 
         Environment.SetEnvironmentVariable("SOLTATIA_WAREHOUSE_DATA_DIR", null);
         Directory.Delete(DataDirectory, true);
+        Assert.True(_forgottenWindows.Count == 0, "Windows left unanswered: " + string.Join(" | ", _forgottenWindows));
+    }
+
+    private void CloseForgottenWindow()
+    {
+        var window = Application.OpenForms.Cast<Form>().LastOrDefault(form => form.Modal && form.Visible);
+        if (window != _openWindow)
+        {
+            _openWindow = window;
+            _openSince = DateTime.Now;
+        }
+        else if (window is not null && DateTime.Now - _openSince > TimeSpan.FromSeconds(5))
+        {
+            _forgottenWindows.Add(window.Text);
+            window.DialogResult = DialogResult.Cancel;
+        }
     }
 }
