@@ -91,7 +91,7 @@ public sealed class ApiSyncTests
     }
 
     [Fact]
-    public void Route_loading_marks_the_route_documents_loaded_and_sends_the_status_per_order()
+    public void Loading_manifests_are_exported_and_route_loading_marks_the_documents_and_sends_the_status_per_order()
     {
         using var api = new FakeApi().On($"POST {Api}/orders/501/loading-status", "{}").On($"POST {Api}/orders/502/loading-status", "{}");
         using var app = new AppHarness(store => store.SaveDocuments(
@@ -102,6 +102,14 @@ public sealed class ApiSyncTests
         ]));
         app.PointAt(api);
         app.Select("_documentsGrid", app.List<WarehouseDocument>("_documents").IndexOf(app.List<WarehouseDocument>("_documents").First(document => document.Number == "EXP-2")));
+
+        var routeCsv = app.TempFile("route.csv");
+        var allCsv = app.TempFile("all.csv");
+        Answer(() => app.Call("ExportSelectedRouteLoadingManifestCsv"), ChooseFile(routeCsv));
+        Answer(() => app.Call("ExportLoadingManifestCsv"), ChooseFile(allCsv));
+        Assert.Equal(2, File.ReadAllLines(routeCsv).Count(line => line.StartsWith("\"EXP-") && line.Contains("\"Юг\"")));
+        Assert.DoesNotContain("EXP-3", File.ReadAllText(routeCsv));
+        Assert.Contains("\"EXP-3\";\"Север\"", File.ReadAllText(allCsv));
 
         Answer(() => app.Call("OpenSelectedRouteLoadingDialogAsync"), Do(form =>
         {
