@@ -78,7 +78,10 @@ public sealed class InventoryTests
             Do(form =>
             {
                 var dialog = (Forms.InventoryScanCountDialog)form;
-                dialog.Scan("380B");
+                var scanBox = Field(form, "Баркод / SKU (Enter)");
+                scanBox.Text = "380B";
+                typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.Invoke(scanBox, [new KeyEventArgs(Keys.Enter)]);
+                Assert.Equal("", scanBox.Text);
                 dialog.Scan(" b ");
                 dialog.Scan("НЕПОЗНАТ");
             }),
