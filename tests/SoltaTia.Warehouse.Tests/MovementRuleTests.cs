@@ -27,10 +27,13 @@ public sealed class MovementRuleTests
 
         var withBatch = new WarehouseDocument { Type = WarehouseDocumentType.Scrap, Lines = [new WarehouseDocumentLine { Sku = "A", Quantity = 4, BatchNumber = "LATE" }] };
         Assert.Equal(("LATE", -4m), _service.BuildMovements(withBatch, batches).Select(movement => (movement.BatchNumber, movement.Quantity)).Single());
+
+        var twoLines = new WarehouseDocument { Type = WarehouseDocumentType.Expedition, Lines = [new WarehouseDocumentLine { Sku = "A", Quantity = 2 }, new WarehouseDocumentLine { Sku = "A", Quantity = 2 }] };
+        Assert.Equal([("EARLY", -2m), ("EARLY", -1m), ("LATE", -1m)], _service.BuildMovements(twoLines, batches).Select(movement => (movement.BatchNumber, movement.Quantity)));
     }
 
     [Fact]
-    public void Applying_movements_warns_about_negative_stock_and_batches_and_creates_missing_items()
+    public void Applying_movements_warns_about_negative_stock_and_batches_creates_missing_items_and_meets_a_batch_without_number_by_expiry()
     {
         var items = new BindingList<StockItem> { new() { Sku = "A", Name = "Брашно", Quantity = 1 } };
         var batches = new BindingList<StockBatch>();
@@ -47,6 +50,10 @@ public sealed class MovementRuleTests
         Assert.Contains("партида L1", warnings[1]);
         Assert.Equal((2m, 4m), (items[1].Quantity, items[1].LastKnownPrice));
         Assert.Equal(-3m, Assert.Single(batches).Quantity);
+
+        var unnumbered = new BindingList<StockBatch> { new() { Sku = "A", Quantity = 5, ExpiryDate = new DateTime(2030, 1, 1) } };
+        _service.ApplyMovements([new StockMovement { Sku = "A", Quantity = -2, ExpiryDate = new DateTime(2030, 1, 1) }], items, unnumbered);
+        Assert.Equal(3m, Assert.Single(unnumbered).Quantity);
     }
 
     [Fact]

@@ -17,12 +17,13 @@ public sealed class StockMovementService
         var movements = new List<StockMovement>();
         var movementType = MovementTypeForDocument(document.Type);
         var sign = SignForMovement(movementType);
+        var allocatedQuantities = new Dictionary<StockBatch, decimal>();
 
         foreach (var line in document.Lines)
         {
             if (IsOutgoing(movementType) && string.IsNullOrWhiteSpace(line.BatchNumber))
             {
-                movements.AddRange(AllocateOutgoingLine(document, line, movementType, batches));
+                movements.AddRange(AllocateOutgoingLine(document, line, movementType, batches, allocatedQuantities));
                 continue;
             }
 
@@ -135,7 +136,8 @@ public sealed class StockMovementService
         WarehouseDocument document,
         WarehouseDocumentLine line,
         StockMovementType movementType,
-        IEnumerable<StockBatch> batches)
+        IEnumerable<StockBatch> batches,
+        Dictionary<StockBatch, decimal> allocatedQuantities)
     {
         var remaining = line.Quantity;
         var movements = new List<StockMovement>();
@@ -149,8 +151,15 @@ public sealed class StockMovementService
                 break;
             }
 
-            var allocated = Math.Min(remaining, batch.AvailableQuantity);
+            allocatedQuantities.TryGetValue(batch, out var alreadyAllocated);
+            var allocated = Math.Min(remaining, batch.AvailableQuantity - alreadyAllocated);
+            if (allocated <= 0)
+            {
+                continue;
+            }
+
             movements.Add(CreateMovement(document, line, movementType, -allocated, batch));
+            allocatedQuantities[batch] = alreadyAllocated + allocated;
             remaining = Math.Round(remaining - allocated, 3);
         }
 
@@ -294,7 +303,7 @@ public sealed class StockMovementService
     {
         return batches.FirstOrDefault(batch =>
             MatchesMovement(batch, movement) &&
-            Matches(batch.BatchNumber, movement.BatchNumber) &&
+            (Matches(batch.BatchNumber, movement.BatchNumber) || string.IsNullOrWhiteSpace(batch.BatchNumber) && string.IsNullOrWhiteSpace(movement.BatchNumber)) &&
             SameDate(batch.ExpiryDate, movement.ExpiryDate) &&
             SameStorageLocation(batch.StorageLocation, movement.StorageLocation));
     }
