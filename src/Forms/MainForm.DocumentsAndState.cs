@@ -1,7 +1,4 @@
-using System.Data;
-using System.Text.Json;
 using SoltaTia.Warehouse.Models;
-using SoltaTia.Warehouse.Services;
 
 namespace SoltaTia.Warehouse.Forms;
 

@@ -1,9 +1,6 @@
 using SoltaTia.Warehouse.Models;
-using SoltaTia.Warehouse.Services;
 using System.ComponentModel;
-using System.Drawing;
 using System.Globalization;
-using System.Windows.Forms;
 
 namespace SoltaTia.Warehouse.Forms;
 

@@ -1,7 +1,4 @@
-using System.Text.Json;
-using System.Windows;
 using SoltaTia.Warehouse.Models;
-using SoltaTia.Warehouse.Services;
 using WinForms = System.Windows.Forms;
 
 namespace SoltaTia.Warehouse.Forms;

@@ -1,9 +1,3 @@
-using System.Drawing;
-using System.Drawing.Printing;
-using System.Net.Http.Headers;
-using SoltaTia.Warehouse.Models;
-using SoltaTia.Warehouse.Services;
-
 namespace SoltaTia.Warehouse.Forms;
 
 public sealed partial class MainForm : Form

@@ -1,7 +1,4 @@
-using System.Linq;
-using System.Windows.Forms;
 using SoltaTia.Warehouse.Models;
-using SoltaTia.Warehouse.Services;
 
 namespace SoltaTia.Warehouse.Forms;
 

@@ -1,12 +1,3 @@
-using System.IO.Compression;
-using System.Drawing;
-using System.Drawing.Printing;
-using System.Net.Http.Json;
-using System.Text.Json;
-using System.Windows.Forms;
-using SoltaTia.Warehouse.Models;
-using SoltaTia.Warehouse.Services;
-
 namespace SoltaTia.Warehouse.Forms;
 
 public sealed partial class MainForm : Form

@@ -1,7 +1,4 @@
 using SoltaTia.Warehouse.Models;
-using SoltaTia.Warehouse.Forms;
-using SoltaTia.Warehouse.Services;
-using System.Text.Json;
 
 namespace SoltaTia.Warehouse.Forms;
 

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using SoltaTia.Warehouse.Models;
 using SoltaTia.Warehouse.Services;
 

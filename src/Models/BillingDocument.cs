@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace SoltaTia.Warehouse.Models;
 
 public sealed class BillingDocument

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using SoltaTia.Warehouse.Models;
 
 namespace SoltaTia.Warehouse.Services;

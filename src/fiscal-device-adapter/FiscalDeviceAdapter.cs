@@ -1,5 +1,3 @@
-using SoltaTia.Warehouse.Models;
-
 namespace SoltaTia.Warehouse.Fiscal;
 
 /// <summary>
