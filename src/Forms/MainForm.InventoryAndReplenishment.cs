@@ -1,9 +1,8 @@
 using SoltaTia.Warehouse.Models;
-using WinForms = System.Windows.Forms;
 
 namespace SoltaTia.Warehouse.Forms;
 
-public sealed partial class MainForm : WinForms.Form
+public sealed partial class MainForm : Form
 {
     private void CreateBatchInventoryCount()
     {
@@ -12,12 +11,12 @@ public sealed partial class MainForm : WinForms.Form
             .ToList();
         if (sourceItems.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма партиди за ревизия.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма партиди за ревизия.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
         using var dialog = new InventoryCountDialog(sourceItems);
-        if (dialog.ShowDialog(this) != WinForms.DialogResult.OK)
+        if (dialog.ShowDialog(this) != DialogResult.OK)
         {
             return;
         }
@@ -25,7 +24,7 @@ public sealed partial class MainForm : WinForms.Form
         var changedRows = dialog.ChangedRows;
         if (changedRows.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма партиди с разлика. Ревизионен протокол не е нужен.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма партиди с разлика. Ревизионен протокол не е нужен.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -38,12 +37,12 @@ public sealed partial class MainForm : WinForms.Form
     {
         if (_stockItems.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма артикули в склада за ревизия.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма артикули в склада за ревизия.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
         using var dialog = new InventoryScanCountDialog(_stockItems);
-        if (dialog.ShowDialog() != WinForms.DialogResult.OK)
+        if (dialog.ShowDialog() != DialogResult.OK)
         {
             return;
         }
@@ -51,7 +50,7 @@ public sealed partial class MainForm : WinForms.Form
         var changedRows = dialog.ChangedRows;
         if (changedRows.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма редове с разлика.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма редове с разлика.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -70,12 +69,12 @@ public sealed partial class MainForm : WinForms.Form
             .ToList();
         if (sourceItems.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма партиди за ревизия.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма партиди за ревизия.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
         using var dialog = new InventoryScanCountDialog(sourceItems);
-        if (dialog.ShowDialog() != WinForms.DialogResult.OK)
+        if (dialog.ShowDialog() != DialogResult.OK)
         {
             return;
         }
@@ -83,7 +82,7 @@ public sealed partial class MainForm : WinForms.Form
         var changedRows = dialog.ChangedRows;
         if (changedRows.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма редове с разлика.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма редове с разлика.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -100,19 +99,19 @@ public sealed partial class MainForm : WinForms.Form
         var item = SelectedInventoryStockItem();
         if (item is null)
         {
-            WinForms.MessageBox.Show("Изберете артикул за ревизия.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете артикул за ревизия.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
         using var dialog = new StockOperationDialog("Ревизия на артикул", $"{item.Name} - системна наличност {item.Quantity:0.###} {item.Unit}", "Основание / бележка", item.LastKnownPrice, false);
-        if (dialog.ShowDialog(this) != WinForms.DialogResult.OK)
+        if (dialog.ShowDialog(this) != DialogResult.OK)
         {
             return;
         }
 
         if (Math.Round(dialog.Quantity - item.Quantity, 3) == 0)
         {
-            WinForms.MessageBox.Show("Преброеното количество съвпада със системната наличност. Не е нужен ревизионен документ.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Преброеното количество съвпада със системната наличност. Не е нужен ревизионен документ.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -135,19 +134,19 @@ public sealed partial class MainForm : WinForms.Form
         var item = SelectedInventoryStockItem();
         if (item is null)
         {
-            WinForms.MessageBox.Show("Изберете артикул за бракуване.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете артикул за бракуване.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
         using var dialog = new StockOperationDialog("Брак на артикул", $"{item.Name} - налично {item.Quantity:0.###} {item.Unit}", "Причина за брак", item.LastKnownPrice, false);
-        if (dialog.ShowDialog(this) != WinForms.DialogResult.OK)
+        if (dialog.ShowDialog(this) != DialogResult.OK)
         {
             return;
         }
 
         if (dialog.Quantity <= 0)
         {
-            WinForms.MessageBox.Show("Количеството за брак трябва да е по-голямо от 0.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Количеството за брак трябва да е по-голямо от 0.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -172,7 +171,7 @@ public sealed partial class MainForm : WinForms.Form
             .ToList();
         if (lowItems.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма артикули под минималното количество.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма артикули под минималното количество.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -184,7 +183,7 @@ public sealed partial class MainForm : WinForms.Form
             body += $"{Environment.NewLine}... и още {lowItems.Count - 30} артикула.";
         }
 
-        WinForms.MessageBox.Show(body, "Артикули под минимум", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Warning);
+        MessageBox.Show(body, "Артикули под минимум", MessageBoxButtons.OK, MessageBoxIcon.Warning);
     }
 
     private void CreateReplenishmentFromLowStock()
@@ -217,13 +216,13 @@ public sealed partial class MainForm : WinForms.Form
         var request = SelectedReplenishment();
         if (request is null)
         {
-            WinForms.MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
         if (request.Status == ReplenishmentRequestStatus.Received)
         {
-            WinForms.MessageBox.Show("Получена заявка не може да се маркира като изпратена.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Получена заявка не може да се маркира като изпратена.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -239,7 +238,7 @@ public sealed partial class MainForm : WinForms.Form
         var request = SelectedReplenishment();
         if (request is null)
         {
-            WinForms.MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -255,13 +254,13 @@ public sealed partial class MainForm : WinForms.Form
         var request = SelectedReplenishment();
         if (request is null)
         {
-            WinForms.MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
         if (!string.IsNullOrWhiteSpace(request.SourceWarehouseDocumentId))
         {
-            WinForms.MessageBox.Show("За тази заявка вече има входяща стокова разписка.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("За тази заявка вече има входяща стокова разписка.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -288,7 +287,7 @@ public sealed partial class MainForm : WinForms.Form
         var request = SelectedReplenishment();
         if (request is null)
         {
-            WinForms.MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -308,7 +307,7 @@ public sealed partial class MainForm : WinForms.Form
         var request = SelectedReplenishment();
         if (request is null)
         {
-            WinForms.MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -328,17 +327,17 @@ public sealed partial class MainForm : WinForms.Form
         var request = SelectedReplenishment();
         if (request is null)
         {
-            WinForms.MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете заявка.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
-        using var dialog = new WinForms.SaveFileDialog
+        using var dialog = new SaveFileDialog
         {
             Title = "Запазване на CSV заявка за доставка",
             Filter = "CSV files (*.csv)|*.csv|All files (*.*)|*.*",
             FileName = request.Number + "-replenishment.csv"
         };
-        if (dialog.ShowDialog(this) != WinForms.DialogResult.OK)
+        if (dialog.ShowDialog(this) != DialogResult.OK)
         {
             return;
         }
@@ -358,15 +357,15 @@ public sealed partial class MainForm : WinForms.Form
     {
         if (_replenishmentRequests.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма локални заявки за доставка за качване към soltaTia.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма локални заявки за доставка за качване към soltaTia.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
-        if (confirm && WinForms.MessageBox.Show(
+        if (confirm && MessageBox.Show(
                 "Ще кача локалните заявки за доставка към soltaTia. Съществуващи заявки ще бъдат обновени по локален external ID. Да продължа ли?",
                 "Качване на заявки за доставка",
-                WinForms.MessageBoxButtons.YesNo,
-                WinForms.MessageBoxIcon.Question) != WinForms.DialogResult.Yes)
+                MessageBoxButtons.YesNo,
+                MessageBoxIcon.Question) != DialogResult.Yes)
         {
             return;
         }
@@ -390,15 +389,15 @@ public sealed partial class MainForm : WinForms.Form
     {
         if (_billingDocuments.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма локални фактурни документи за качване към soltaTia.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма локални фактурни документи за качване към soltaTia.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
-        if (confirm && WinForms.MessageBox.Show(
+        if (confirm && MessageBox.Show(
                 "Ще кача локалните фактури, дебитни и кредитни известия към soltaTia. Съществуващи документи ще бъдат обновени по локален external ID. Да продължа ли?",
                 "Качване на фактурни документи",
-                WinForms.MessageBoxButtons.YesNo,
-                WinForms.MessageBoxIcon.Question) != WinForms.DialogResult.Yes)
+                MessageBoxButtons.YesNo,
+                MessageBoxIcon.Question) != DialogResult.Yes)
         {
             return;
         }
@@ -423,15 +422,15 @@ public sealed partial class MainForm : WinForms.Form
     {
         if (_documents.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма локални складови документи за качване към soltaTia.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма локални складови документи за качване към soltaTia.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
-        if (confirm && WinForms.MessageBox.Show(
+        if (confirm && MessageBox.Show(
                 "Ще кача локалните складови документи към soltaTia. Съществуващи документи ще бъдат обновени по локален external ID. Да продължа ли?",
                 "Качване на складови документи",
-                WinForms.MessageBoxButtons.YesNo,
-                WinForms.MessageBoxIcon.Question) != WinForms.DialogResult.Yes)
+                MessageBoxButtons.YesNo,
+                MessageBoxIcon.Question) != DialogResult.Yes)
         {
             return;
         }
@@ -453,11 +452,11 @@ public sealed partial class MainForm : WinForms.Form
 
     private async Task PullPaymentRecordsAsync(bool confirm = true)
     {
-        if (confirm && _payments.Count > 0 && WinForms.MessageBox.Show(
+        if (confirm && _payments.Count > 0 && MessageBox.Show(
                 "Ще заменя локалния списък с плащания с данните от soltaTia. Да продължа ли?",
                 "Изтегляне на плащания",
-                WinForms.MessageBoxButtons.YesNo,
-                WinForms.MessageBoxIcon.Question) != WinForms.DialogResult.Yes)
+                MessageBoxButtons.YesNo,
+                MessageBoxIcon.Question) != DialogResult.Yes)
         {
             return;
         }
@@ -489,15 +488,15 @@ public sealed partial class MainForm : WinForms.Form
     {
         if (_payments.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма локални плащания за качване към soltaTia.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма локални плащания за качване към soltaTia.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
-        if (confirm && WinForms.MessageBox.Show(
+        if (confirm && MessageBox.Show(
                 "Ще кача локалните плащания към soltaTia. Съществуващи плащания ще бъдат обновени по локален external ID. Това не изпълнява реална фискална интеграция. Да продължа ли?",
                 "Качване на плащания",
-                WinForms.MessageBoxButtons.YesNo,
-                WinForms.MessageBoxIcon.Question) != WinForms.DialogResult.Yes)
+                MessageBoxButtons.YesNo,
+                MessageBoxIcon.Question) != DialogResult.Yes)
         {
             return;
         }
@@ -527,7 +526,7 @@ public sealed partial class MainForm : WinForms.Form
             .ToList();
         if (rows.Count == 0)
         {
-            WinForms.MessageBox.Show("Няма активни партиди, които изтичат в следващите 7 дни.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Няма активни партиди, които изтичат в следващите 7 дни.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -539,7 +538,7 @@ public sealed partial class MainForm : WinForms.Form
             body += $"{Environment.NewLine}... и още {rows.Count - 30} партиди.";
         }
 
-        WinForms.MessageBox.Show(body, "Изтичащи партиди", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Warning);
+        MessageBox.Show(body, "Изтичащи партиди", MessageBoxButtons.OK, MessageBoxIcon.Warning);
     }
 
     private void AddDocumentAndOptionallyFinalize(WarehouseDocument document, string statusMessage)
@@ -547,7 +546,7 @@ public sealed partial class MainForm : WinForms.Form
         _documents.Add(document);
         SaveDocuments();
         _documentsGrid.Refresh();
-        if (WinForms.MessageBox.Show("Да финализирам ли документа веднага и да приложа складовото движение?", "soltaTia Warehouse", WinForms.MessageBoxButtons.YesNo, WinForms.MessageBoxIcon.Question) == WinForms.DialogResult.Yes)
+        if (MessageBox.Show("Да финализирам ли документа веднага и да приложа складовото движение?", "soltaTia Warehouse", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
         {
             FinalizeDocument(document);
         }
@@ -562,7 +561,7 @@ public sealed partial class MainForm : WinForms.Form
         var document = SelectedDocument();
         if (document is null)
         {
-            WinForms.MessageBox.Show("Изберете документ.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете документ.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
@@ -574,7 +573,7 @@ public sealed partial class MainForm : WinForms.Form
         var document = SelectedDocument();
         if (document is null)
         {
-            WinForms.MessageBox.Show("Изберете документ.", "soltaTia Warehouse", WinForms.MessageBoxButtons.OK, WinForms.MessageBoxIcon.Information);
+            MessageBox.Show("Изберете документ.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
             return;
         }
 
