@@ -99,7 +99,7 @@ public sealed partial class MainForm
             return;
         }
 
-        var preview = _stockMovementService.BuildMovements(document, _stockBatches);
+        var movements = _stockMovementService.BuildMovements(document, _stockBatches);
         if (_stockMovementService.HasMovementsForDocument(_stockMovements, document))
         {
             MessageBox.Show("За този документ вече има създадени складови движения.", "soltaTia Warehouse", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -108,10 +108,10 @@ public sealed partial class MainForm
             return;
         }
 
-        var warnings = _stockMovementService.ApplyMovements(preview, _stockItems, _stockBatches);
+        var warnings = _stockMovementService.ApplyMovements(movements, _stockItems, _stockBatches);
         document.Status = WarehouseDocumentStatus.Finalized;
         document.FinalizedAt ??= DateTime.Now;
-        foreach (var movement in preview)
+        foreach (var movement in movements)
         {
             _stockMovements.Add(movement);
         }
@@ -124,7 +124,7 @@ public sealed partial class MainForm
         _batchesGrid.Refresh();
         _movementsGrid.Refresh();
         var warningSuffix = warnings.Count > 0 ? $" Внимание: {warnings.Count} артикула са с отрицателна наличност." : string.Empty;
-        SetStatus($"Документ {document.Number} е финализиран и създаде {preview.Count} движения.{warningSuffix}");
+        SetStatus($"Документ {document.Number} е финализиран и създаде {movements.Count} движения.{warningSuffix}");
         if (warnings.Count > 0)
         {
             MessageBox.Show(string.Join(Environment.NewLine, warnings.Take(20)), "Предупреждения при финализиране", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -306,8 +306,8 @@ public sealed partial class MainForm
         SetLabelText(_lastPaymentRecordsSyncLabel, FormatSyncDate(_settings.LastPaymentRecordSyncAt));
         var expiring = _stockBatches.Count(batch => batch.Quantity > 0 && batch.ExpiryDate is not null && batch.ExpiryDate.Value.Date <= DateTime.Today.AddDays(7));
         var draftDocuments = _documents.Count(document => document.Status == WarehouseDocumentStatus.Draft);
-        var unsentOrders = _orders.Count(order => string.Equals(order.WarehouseSyncStatus, "imported", StringComparison.OrdinalIgnoreCase));
-        var pendingOrders = Math.Max(0, _orders.Count - unsentOrders);
+        var importedOrders = _orders.Count(order => string.Equals(order.WarehouseSyncStatus, "imported", StringComparison.OrdinalIgnoreCase));
+        var pendingOrders = Math.Max(0, _orders.Count - importedOrders);
         var focusLines = new List<string>();
         if (lowStock > 0)
         {

@@ -104,7 +104,7 @@ public sealed class WarehouseApiClient
             {
                 externalDocumentId = request.Id,
                 number = request.Number,
-                status = ToApiStatus(request.Status),
+                status = ToApiReplenishmentStatus(request.Status),
                 createdAt = request.CreatedAt.ToUniversalTime().ToString("O"),
                 sentAt = request.SentAt?.ToUniversalTime().ToString("O"),
                 receivedAt = request.ReceivedAt?.ToUniversalTime().ToString("O"),
@@ -353,7 +353,7 @@ public sealed class WarehouseApiClient
         return http;
     }
 
-    private static string ToApiStatus(ReplenishmentRequestStatus status) => status switch
+    private static string ToApiReplenishmentStatus(ReplenishmentRequestStatus status) => status switch
     {
         ReplenishmentRequestStatus.Draft => "draft",
         ReplenishmentRequestStatus.Sent => "sent",
