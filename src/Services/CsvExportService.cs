@@ -342,8 +342,7 @@ public sealed class CsvExportService
             return "";
         }
 
-        var date = value.Value;
-        return date.ToString(includeTime ? "dd.MM.yyyy HH:mm" : "dd.MM.yyyy", BulgarianCulture);
+        return value.Value.ToString(includeTime ? "dd.MM.yyyy HH:mm" : "dd.MM.yyyy", BulgarianCulture);
     }
 
     private static string Quantity(decimal? value) => value?.ToString("0.###", BulgarianCulture) ?? "";

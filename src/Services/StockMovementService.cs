@@ -333,9 +333,7 @@ public sealed class StockMovementService
 
     private static bool SameDate(DateTime? left, DateTime? right)
     {
-        DateTime? normalizedLeft = left?.Date;
-        DateTime? normalizedRight = right?.Date;
-        return normalizedLeft == normalizedRight;
+        return left?.Date == right?.Date;
     }
 
     private static bool HasBatchSignal(StockMovement movement)
