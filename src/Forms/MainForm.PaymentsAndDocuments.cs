@@ -4,7 +4,7 @@ namespace SoltaTia.Warehouse.Forms;
 
 public sealed partial class MainForm : Form
 {
-private void ExportSalesLedgerCsv()
+    private void ExportSalesLedgerCsv()
     {
         if (_billingDocuments.Count == 0)
         {
@@ -285,7 +285,7 @@ private void ExportSalesLedgerCsv()
     }
 
 
-private void PrintSelectedIncomingControl()
+    private void PrintSelectedIncomingControl()
     {
         var selection = SelectedIncomingControlWithDocument();
         if (selection is null)
