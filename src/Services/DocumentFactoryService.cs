@@ -171,7 +171,7 @@ public sealed class DocumentFactoryService
     public List<StockItem> MergeProductsIntoStock(IEnumerable<ProductDto> products, IEnumerable<StockItem> existingItems)
     {
         var stockByKey = existingItems
-            .GroupBy(StockKey)
+            .GroupBy(StockKey, StringComparer.OrdinalIgnoreCase)
             .ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
 
         foreach (var product in products)

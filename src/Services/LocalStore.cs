@@ -807,7 +807,10 @@ public sealed class LocalStore
         try
         {
             var raw = File.ReadAllText(path);
-            return JsonSerializer.Deserialize<T>(raw, JsonOptions) ?? fallback;
+            var imported = JsonSerializer.Deserialize<T>(raw, JsonOptions) ?? fallback;
+            File.Delete(path + ".imported");
+            File.Move(path, path + ".imported");
+            return imported;
         }
         catch
         {

@@ -33,6 +33,17 @@ public sealed class StartTests
         Assert.Equal(["Брашно", "Нов продукт"], restarted.List<ProductDto>("_products").Select(product => product.Name).OrderBy(name => name));
     }
 
+    [Fact]
+    public void A_legacy_json_file_is_imported_once_so_an_emptied_list_stays_empty()
+    {
+        using var app = new AppHarness(store => File.WriteAllText(Path.Combine(store.RootPath, "products.json"), """[{"sku":"OLD","name":"Старо"}]"""));
+        Assert.Single(app.List<ProductDto>("_products"));
+
+        app.Store.SaveProducts([]);
+
+        Assert.Empty(app.Store.LoadProducts());
+    }
+
     [Theory]
     [InlineData(Keys.F6, "replenishment")]
     [InlineData(Keys.F7, "inventory")]

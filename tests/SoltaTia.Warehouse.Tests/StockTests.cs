@@ -34,7 +34,7 @@ public sealed class StockTests
         using var app = new AppHarness(store =>
         {
             store.SaveProducts([new ProductDto { Id = 1, Sku = "A", Name = "Брашно", Unit = "кг", Price = 2 }, new ProductDto { Id = 2, Barcode = "380", Name = "Олио", Unit = "л" }]);
-            store.SaveStockItems([new StockItem { ProductId = 1, Sku = "A", Name = "Старо име", Quantity = 3, MinimumQuantity = 5 }]);
+            store.SaveStockItems([new StockItem { ProductId = 1, Sku = "A", Name = "Старо име", Quantity = 3, MinimumQuantity = 5 }, new StockItem { Sku = "a", Name = "Старо име" }]);
         });
 
         app.Call("SyncStockFromProducts", true);
