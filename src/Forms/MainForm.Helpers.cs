@@ -16,6 +16,8 @@ public sealed partial class MainForm : Form
     private static readonly Color ShellBorder = Color.FromArgb(202, 211, 221);
     private static readonly Color ShellInk = Color.FromArgb(27, 36, 48);
     private static readonly Color ShellMutedInk = Color.FromArgb(86, 100, 116);
+    private static readonly Font NavigationFont = new("Segoe UI", 9f, FontStyle.Regular);
+    private static readonly Font NavigationActiveFont = new("Segoe UI", 9f, FontStyle.Bold);
 
     private void SaveBillingDocuments()
     {

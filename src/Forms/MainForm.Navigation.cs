@@ -227,7 +227,7 @@ public sealed partial class MainForm : Form
             var active = string.Equals(item.Key, selected, StringComparison.OrdinalIgnoreCase);
             item.Value.BackColor = active ? ShellAccent : ShellSidebar;
             item.Value.ForeColor = active ? Color.White : Color.FromArgb(235, 239, 244);
-            item.Value.Font = new Font("Segoe UI", 9f, active ? FontStyle.Bold : FontStyle.Regular);
+            item.Value.Font = active ? NavigationActiveFont : NavigationFont;
             item.Value.FlatAppearance.MouseOverBackColor = active ? ShellAccent : ShellSidebarRaised;
         }
         _workspaceTitleLabel.Text = _workspaceTabs.SelectedTab?.Text ?? "soltaTia Warehouse";

@@ -263,7 +263,7 @@ public sealed partial class MainForm : Form
 
     private void AddLocalProduct()
     {
-        var suffix = DateTime.Now.ToString("yyyyMMddHHmmss");
+        var suffix = DateTime.Now.ToString("yyyyMMddHHmmssfff");
         var product = new ProductDto
         {
             ExternalId = "DESKTOP-" + suffix,

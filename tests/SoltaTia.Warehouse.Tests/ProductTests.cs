@@ -20,6 +20,8 @@ public sealed class ProductTests
         var product = Assert.Single(app.Store.LoadProducts());
         Assert.Equal(("Захар 1 кг", false, "unavailable"), (product.Name, product.IsActive, product.AvailabilityStatus));
         Assert.StartsWith("DESKTOP-", product.ExternalId);
+        app.Call("AddLocalProduct");
+        Assert.Equal(2, app.List<ProductDto>("_products").Select(added => (added.ExternalId, added.Sku)).Distinct().Count());
     }
 
     [Fact]

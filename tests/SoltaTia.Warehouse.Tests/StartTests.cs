@@ -1,3 +1,4 @@
+using System.Runtime.CompilerServices;
 using SoltaTia.Warehouse.Models;
 
 namespace SoltaTia.Warehouse.Tests;
@@ -23,6 +24,7 @@ public sealed class StartTests
                 Assert.Equal(key, tabs.SelectedTab!.Name);
             }
 
+            Assert.Equal(2, app.Get<Dictionary<string, Button>>("_navigationButtons").Values.Select(button => RuntimeHelpers.GetHashCode(button.Font)).Distinct().Count());
             Assert.Contains(AllTexts(app.Form), text => text == $"База: {app.Store.DatabasePath}");
             Assert.Equal("1", app.Get<Label>("_dashboardProductsValue").Text);
             Assert.Contains("Няма критични", app.Get<Label>("_dashboardFocusLabel").Text);
