@@ -198,7 +198,7 @@ public sealed partial class MainForm : Form
             FlatStyle = FlatStyle.Flat,
             BackColor = ShellSidebar,
             ForeColor = Color.White,
-            Font = new Font("Segoe UI", 9f, FontStyle.Regular)
+            Font = NavigationFont
         };
         button.FlatAppearance.BorderSize = 0;
         button.Click += (_, _) => NavigateTo(key);
